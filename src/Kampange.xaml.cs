@@ -1,0 +1,86 @@
+using System;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Collections.Generic;
+
+namespace Pen_Paper_Main
+{
+    public partial class Kampange : Window
+    {
+        public Kampange()
+        {
+            InitializeComponent();
+            Loaded += async (_, __) => await LoadAsync();
+        }
+
+        private async Task LoadAsync()
+        {
+            string json = await Pen_Paper_Main.Api.GetStringAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=list");
+            var items = new List<KeyValuePair<int, string>>();
+            try
+            {
+                using var doc = JsonDocument.Parse(json);
+                var root = doc.RootElement.GetProperty("items");
+                foreach (var el in root.EnumerateArray())
+                {
+                    int id = el.GetProperty("campaign_id").GetInt32();
+                    string title = el.GetProperty("title").GetString() ?? "";
+                    items.Add(new KeyValuePair<int, string>(id, $"{id} — {title}"));
+                }
+            }
+            catch { }
+            Lst.ItemsSource = items;
+            TxtTitle.Text = "";
+        }
+
+        private async void New_Click(object sender, RoutedEventArgs e)
+        {
+            var payload = new
+            {
+                username = SessionState.Username,
+                title = "Neue Kampagne",
+                publish_date = (string?)null
+            };
+
+            // WICHTIG: richtiger Endpoint
+            string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=create", payload);
+
+            await LoadAsync();
+        }
+
+
+        private void Lst_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (Lst.SelectedItem is KeyValuePair<int, string> kv)
+            {
+                // Titel grob aus Anzeige ziehen (für echtes Update lieber Details laden)
+                var parts = kv.Value.Split('—');
+                TxtTitle.Text = parts.Length >= 2 ? parts[1].Trim() : "";
+            }
+        }
+
+        private async void Save_Click(object sender, RoutedEventArgs e)
+        {
+            if (Lst.SelectedValue is not int id) { MessageBox.Show("Bitte Kampagne auswählen."); return; }
+            var newTitle = TxtTitle.Text.Trim();
+            if (string.IsNullOrWhiteSpace(newTitle)) { MessageBox.Show("Titel darf nicht leer sein."); return; }
+
+            var payload = new { campaign_id = id, title = newTitle };
+            string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=update", payload);
+
+            // verlasse dich nicht auf JSON:
+            await LoadAsync();
+        }
+
+        private async void Delete_Click(object sender, RoutedEventArgs e)
+        {
+            if (Lst.SelectedValue is not int id) { MessageBox.Show("Bitte Kampagne auswählen."); return; }
+            if (MessageBox.Show("Wirklich löschen?", "Bestätigung", MessageBoxButton.YesNo) != MessageBoxResult.Yes) return;
+
+            await Pen_Paper_Main.Api.PostJsonAsync($"{Pen_Paper_Main.Api.Base}/campaigns.php?action=delete&campaign_id={id}", new { });
+            await LoadAsync();
+        }
+    }
+}
