@@ -25,6 +25,7 @@ namespace Pen_Paper_Main
                 TxtBenutzer.Text = SessionState.IsLoggedIn ? $"{SessionState.Username} (#{SessionState.UserId})" : "Not signed in";
                 BtnCharaktere.Content = "🧙 Characters";
                 BtnKampagne.Content = "📂 Campaign";
+                BtnKampagnen.Content = "📋 Campaigns";
                 BtnWuerfeln.Content = "🎲 Roll";
                 BtnSettings.Content = "⚙ Settings";
                 BtnLogout.Content = "Logout";
@@ -35,6 +36,7 @@ namespace Pen_Paper_Main
                 TxtBenutzer.Text = SessionState.IsLoggedIn ? $"{SessionState.Username} (#{SessionState.UserId})" : "Nicht angemeldet";
                 BtnCharaktere.Content = "🧙 Charaktere";
                 BtnKampagne.Content = "📂 Kampagne";
+                BtnKampagnen.Content = "📋 Kampagnen";
                 BtnWuerfeln.Content = "🎲 Würfeln";
                 BtnSettings.Content = "⚙ Einstellungen";
                 BtnLogout.Content = "Logout";
@@ -71,6 +73,17 @@ namespace Pen_Paper_Main
                 Owner = this
             };
             details.ShowDialog();
+        }
+
+        private void Kampagnen_Click(object sender, RoutedEventArgs e)
+        {
+            if (!SessionState.IsLoggedIn)
+            {
+                MessageBox.Show("Bitte zuerst anmelden.");
+                return;
+            }
+
+            new Kampange { Owner = this }.Show();
         }
 
         private void Wuerfeln_Click(object sender, RoutedEventArgs e)
