@@ -72,7 +72,17 @@ namespace Pen_Paper_Main
             { MessageBox.Show("Bitte Eintrag auswählen / anmelden."); return; }
 
             var url = $"{Pen_Paper_Main.Api.Base}/characters.php?action=delete&username={System.Uri.EscapeDataString(SessionState.Username ?? "")}&name={System.Uri.EscapeDataString(row.Name)}";
-            await Pen_Paper_Main.Api.PostJsonAsync(url, new { });
+            try
+            {
+                var body = await Pen_Paper_Main.Api.PostJsonAsync(url, new { });
+                using var doc = JsonDocument.Parse(body);
+                if (!doc.RootElement.TryGetProperty("ok", out var ok) || ok.ValueKind != JsonValueKind.True)
+                    MessageBox.Show("Löschen fehlgeschlagen:\n" + body);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Fehler beim Löschen:\n" + ex.Message);
+            }
             await LoadAsync();
         }
 

@@ -48,13 +48,12 @@ namespace Pen_Paper_Main
                 return;
             }
 
-            var body = await Api.PostJsonAsync(
-                Api.Base + "/characters.php?action=create",
-                new { user_id = UserId, username = Username, name = name }
-            );
-
             try
             {
+                var body = await Api.PostJsonAsync(
+                    Api.Base + "/characters.php?action=create",
+                    new { user_id = UserId, username = Username, name = name }
+                );
                 using var doc = JsonDocument.Parse(body);
                 var r = doc.RootElement;
                 if (r.TryGetProperty("ok", out var okProp) && okProp.GetBoolean())
@@ -69,6 +68,7 @@ namespace Pen_Paper_Main
                     MessageBox.Show("Fehler: " + msg);
                 }
             }
+            catch (HttpRequestException ex) { MessageBox.Show("Fehler beim Speichern:\n" + ex.Message); }
             catch { MessageBox.Show("Ungültige Antwort vom Server."); }
         }
     }

@@ -17,10 +17,11 @@ namespace Pen_Paper_Main
 
         private async Task LoadAsync()
         {
-            string json = await Pen_Paper_Main.Api.GetStringAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=list");
+            string json = "";
             var items = new List<KeyValuePair<int, string>>();
             try
             {
+                json = await Pen_Paper_Main.Api.GetStringAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=list");
                 using var doc = JsonDocument.Parse(json);
                 var root = doc.RootElement.GetProperty("items");
                 foreach (var el in root.EnumerateArray())
@@ -30,7 +31,7 @@ namespace Pen_Paper_Main
                     items.Add(new KeyValuePair<int, string>(id, $"{id} — {title}"));
                 }
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show("Fehler beim Laden:\n" + ex.Message + "\n" + json); }
             Lst.ItemsSource = items;
             TxtTitle.Text = "";
         }
@@ -44,8 +45,13 @@ namespace Pen_Paper_Main
                 publish_date = (string?)null
             };
 
-            // WICHTIG: richtiger Endpoint
-            string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=create", payload);
+            try
+            {
+                // WICHTIG: richtiger Endpoint
+                string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=create", payload);
+                ShowIfFailed(body);
+            }
+            catch (Exception ex) { MessageBox.Show("Fehler:\n" + ex.Message); }
 
             await LoadAsync();
         }
@@ -56,7 +62,7 @@ namespace Pen_Paper_Main
             if (Lst.SelectedItem is KeyValuePair<int, string> kv)
             {
                 // Titel grob aus Anzeige ziehen (für echtes Update lieber Details laden)
-                var parts = kv.Value.Split('—');
+                var parts = kv.Value.Split('—', 2);
                 TxtTitle.Text = parts.Length >= 2 ? parts[1].Trim() : "";
             }
         }
@@ -68,9 +74,14 @@ namespace Pen_Paper_Main
             if (string.IsNullOrWhiteSpace(newTitle)) { MessageBox.Show("Titel darf nicht leer sein."); return; }
 
             var payload = new { campaign_id = id, title = newTitle };
-            string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=update", payload);
+            try
+            {
+                string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=update", payload);
+                ShowIfFailed(body);
+            }
+            catch (Exception ex) { MessageBox.Show("Fehler:\n" + ex.Message); }
 
-            // verlasse dich nicht auf JSON:
+            // Liste in jedem Fall neu laden:
             await LoadAsync();
         }
 
@@ -79,8 +90,21 @@ namespace Pen_Paper_Main
             if (Lst.SelectedValue is not int id) { MessageBox.Show("Bitte Kampagne auswählen."); return; }
             if (MessageBox.Show("Wirklich löschen?", "Bestätigung", MessageBoxButton.YesNo) != MessageBoxResult.Yes) return;
 
-            await Pen_Paper_Main.Api.PostJsonAsync($"{Pen_Paper_Main.Api.Base}/campaigns.php?action=delete&campaign_id={id}", new { });
+            try
+            {
+                string body = await Pen_Paper_Main.Api.PostJsonAsync($"{Pen_Paper_Main.Api.Base}/campaigns.php?action=delete&campaign_id={id}", new { });
+                ShowIfFailed(body);
+            }
+            catch (Exception ex) { MessageBox.Show("Fehler:\n" + ex.Message); }
             await LoadAsync();
+        }
+
+        // Der Server meldet Erfolg mit "ok": true, sonst mit "error".
+        private static void ShowIfFailed(string body)
+        {
+            using var doc = JsonDocument.Parse(body);
+            if (!doc.RootElement.TryGetProperty("ok", out var ok) || ok.ValueKind != JsonValueKind.True)
+                MessageBox.Show("Fehlgeschlagen:\n" + body);
         }
     }
 }

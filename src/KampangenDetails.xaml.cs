@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -20,9 +21,16 @@ namespace Pen_Paper_Main
 
             Loaded += async (_, __) =>
             {
-                await EnsureCampaignAsync();
-                await LoadMyCharactersAsync();
-                await LoadLatestNoteAsync();
+                try
+                {
+                    await EnsureCampaignAsync();
+                    await LoadMyCharactersAsync();
+                    await LoadLatestNoteAsync();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Fehler beim Laden:\n" + ex.Message);
+                }
             };
 
             ApplyLanguage(SessionState.LanguageCode);
@@ -93,13 +101,12 @@ namespace Pen_Paper_Main
             var desc = TxtDesc.Text;
             if (string.IsNullOrWhiteSpace(title)) { MessageBox.Show("Titel fehlt."); return; }
 
-            var body = await Api.PostJsonAsync(
-                "campaigns.php?action=update_for_owner",
-                new { owner_username = _ownerUsername, title, description = desc }
-            );
-
             try
             {
+                var body = await Api.PostJsonAsync(
+                    "campaigns.php?action=update_for_owner",
+                    new { owner_username = _ownerUsername, title, description = desc }
+                );
                 using var d = JsonDocument.Parse(body);
                 var root = d.RootElement;
                 if (root.TryGetProperty("campaign_id", out var cid)) _campaignId = cid.GetInt32();
@@ -107,6 +114,10 @@ namespace Pen_Paper_Main
                     MessageBox.Show("Gespeichert.");
                 else
                     MessageBox.Show("Speichern fehlgeschlagen:\n" + body);
+            }
+            catch (HttpRequestException ex)
+            {
+                MessageBox.Show("Fehler beim Speichern:\n" + ex.Message);
             }
             catch
             {
@@ -152,13 +163,12 @@ namespace Pen_Paper_Main
                 return;
             }
 
-            var body = await Api.PostJsonAsync(
-                "notes.php?action=add",
-                new { campaign_id = _campaignId!.Value, author_id = SessionState.UserId, text = txt }
-            );
-
             try
             {
+                var body = await Api.PostJsonAsync(
+                    "notes.php?action=add",
+                    new { campaign_id = _campaignId!.Value, author_id = SessionState.UserId, text = txt }
+                );
                 using var d = JsonDocument.Parse(body);
                 if (d.RootElement.TryGetProperty("ok", out var ok) && ok.GetBoolean())
                 {
@@ -169,6 +179,10 @@ namespace Pen_Paper_Main
                 {
                     MessageBox.Show("Speichern fehlgeschlagen:\n" + body);
                 }
+            }
+            catch (HttpRequestException ex)
+            {
+                MessageBox.Show("Fehler beim Speichern:\n" + ex.Message);
             }
             catch (Exception)
             {

@@ -46,7 +46,7 @@ namespace Pen_Paper_Main
         {
             TxtBenutzer.Text = SessionState.IsLoggedIn
                 ? $"{SessionState.Username} (#{SessionState.UserId})"
-                : "Unbekannt";
+                : SessionState.LanguageCode == "en-US" ? "Not signed in" : "Unbekannt";
         }
 
         private void Charaktere_Click(object sender, RoutedEventArgs e)
