@@ -100,7 +100,7 @@ namespace Pen_Paper_Main
             Close();
         }
 
-        private void Button_ClickE(object sender, RoutedEventArgs e)
+        private void Einstellungen_Click(object sender, RoutedEventArgs e)
         {
             var win = new Einstellungen();
             win.Show();

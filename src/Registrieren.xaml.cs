@@ -66,7 +66,7 @@ namespace Pen_Paper_Main
         /// Validation runs before any request: the username is trimmed, but the passwords are
         /// compared exactly as typed.
         /// </summary>
-        private async void Button_Click(object sender, RoutedEventArgs e)
+        private async void Registrieren_Click(object sender, RoutedEventArgs e)
         {
             var u = (BenutzernameInput.Text ?? "").Trim();
             var p1 = PasswortBox.Password ?? "";
