@@ -45,7 +45,7 @@ namespace Pen_Paper_Main
         private void Navigate(Window next)
         {
             next.Show();
-            System.Windows.Application.Current.MainWindow = next;
+            Application.Current.MainWindow = next;
             this.Close(); // close login
         }
         private async void Anmelden_Click(object sender, RoutedEventArgs e)

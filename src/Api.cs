@@ -29,8 +29,7 @@ public static class Api
     {
         var url = BuildUrl(pathOrUrl);
         var resp = await _http.GetAsync(url);
-        var body = await resp.Content.ReadAsStringAsync();
-        return body;
+        return await resp.Content.ReadAsStringAsync();
     }
 
     public static async Task<string> PostJsonAsync(string pathOrUrl, object payload)
@@ -38,7 +37,6 @@ public static class Api
         var url = BuildUrl(pathOrUrl);
         var content = new StringContent(JsonSerializer.Serialize(payload), Encoding.UTF8, "application/json");
         var resp = await _http.PostAsync(url, content);
-        var body = await resp.Content.ReadAsStringAsync();
-        return body;
+        return await resp.Content.ReadAsStringAsync();
     }
 }

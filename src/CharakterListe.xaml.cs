@@ -21,7 +21,7 @@ namespace Pen_Paper_Main
             string json = "";
             try
             {
-                json = await Pen_Paper_Main.Api.GetStringAsync("characters.php?action=list");
+                json = await Api.GetStringAsync("characters.php?action=list");
 
                 using var doc = JsonDocument.Parse(json);
                 var root = doc.RootElement;
@@ -71,10 +71,10 @@ namespace Pen_Paper_Main
             if (GridChars.SelectedItem is not CharacterRow row || !SessionState.IsLoggedIn)
             { MessageBox.Show("Bitte Eintrag auswählen / anmelden."); return; }
 
-            var url = $"{Pen_Paper_Main.Api.Base}/characters.php?action=delete&username={System.Uri.EscapeDataString(SessionState.Username ?? "")}&name={System.Uri.EscapeDataString(row.Name)}";
+            var url = $"{Api.Base}/characters.php?action=delete&username={Uri.EscapeDataString(SessionState.Username ?? "")}&name={Uri.EscapeDataString(row.Name)}";
             try
             {
-                var body = await Pen_Paper_Main.Api.PostJsonAsync(url, new { });
+                var body = await Api.PostJsonAsync(url, new { });
                 using var doc = JsonDocument.Parse(body);
                 if (!doc.RootElement.TryGetProperty("ok", out var ok) || ok.ValueKind != JsonValueKind.True)
                     MessageBox.Show("Löschen fehlgeschlagen:\n" + body);

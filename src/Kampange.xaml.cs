@@ -21,7 +21,7 @@ namespace Pen_Paper_Main
             var items = new List<KeyValuePair<int, string>>();
             try
             {
-                json = await Pen_Paper_Main.Api.GetStringAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=list");
+                json = await Api.GetStringAsync(Api.Base + "/campaigns.php?action=list");
                 using var doc = JsonDocument.Parse(json);
                 var root = doc.RootElement.GetProperty("items");
                 foreach (var el in root.EnumerateArray())
@@ -48,7 +48,7 @@ namespace Pen_Paper_Main
             try
             {
                 // WICHTIG: richtiger Endpoint
-                string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=create", payload);
+                string body = await Api.PostJsonAsync(Api.Base + "/campaigns.php?action=create", payload);
                 ShowIfFailed(body);
             }
             catch (Exception ex) { MessageBox.Show("Fehler:\n" + ex.Message); }
@@ -76,7 +76,7 @@ namespace Pen_Paper_Main
             var payload = new { campaign_id = id, title = newTitle };
             try
             {
-                string body = await Pen_Paper_Main.Api.PostJsonAsync(Pen_Paper_Main.Api.Base + "/campaigns.php?action=update", payload);
+                string body = await Api.PostJsonAsync(Api.Base + "/campaigns.php?action=update", payload);
                 ShowIfFailed(body);
             }
             catch (Exception ex) { MessageBox.Show("Fehler:\n" + ex.Message); }
@@ -92,7 +92,7 @@ namespace Pen_Paper_Main
 
             try
             {
-                string body = await Pen_Paper_Main.Api.PostJsonAsync($"{Pen_Paper_Main.Api.Base}/campaigns.php?action=delete&campaign_id={id}", new { });
+                string body = await Api.PostJsonAsync($"{Api.Base}/campaigns.php?action=delete&campaign_id={id}", new { });
                 ShowIfFailed(body);
             }
             catch (Exception ex) { MessageBox.Show("Fehler:\n" + ex.Message); }

@@ -167,7 +167,7 @@ namespace Pen_Paper_Main
             {
                 var body = await Api.PostJsonAsync(
                     "notes.php?action=add",
-                    new { campaign_id = _campaignId!.Value, author_id = SessionState.UserId, text = txt }
+                    new { campaign_id = _campaignId.Value, author_id = SessionState.UserId, text = txt }
                 );
                 using var d = JsonDocument.Parse(body);
                 if (d.RootElement.TryGetProperty("ok", out var ok) && ok.GetBoolean())
@@ -284,7 +284,7 @@ namespace Pen_Paper_Main
             {
                 var body = await Api.PostJsonAsync(
                     "characters.php?action=assign",
-                    new { character_id = c.Character_Id, campaign_id = _campaignId!.Value }
+                    new { character_id = c.Character_Id, campaign_id = _campaignId.Value }
                 );
                 using var d = JsonDocument.Parse(body);
                 if (d.RootElement.TryGetProperty("ok", out var ok) && ok.GetBoolean())
